@@ -67,9 +67,9 @@ namespace GreenhouseMod
             // drops to the eave line on top of the wall
             var pitch = Mathf.Atan2(Ridge - Eave, HalfW) * Mathf.Rad2Deg;
             var along = Mathf.Sqrt(HalfW * HalfW + (Ridge - Eave) * (Ridge - Eave));
-            // Centre height 3.3 − 0.275 = 3.025.
-            Box(tf, "RoofL", new Vector3(-HalfW / 2, Ridge - 0.55f / 2, 0), new Vector3(along, 0.08f, HalfL * 2), new Vector3(0, 0, pitch));
-            Box(tf, "RoofR", new Vector3(HalfW / 2, Ridge - 0.55f / 2, 0), new Vector3(along, 0.08f, HalfL * 2), new Vector3(0, 0, -pitch));
+            // Centre height halfway between eave and ridge: 3.3 − 0.55 = 2.75.
+            Box(tf, "RoofL", new Vector3(-HalfW / 2, Ridge - (Ridge - Eave) / 2, 0), new Vector3(along, 0.08f, HalfL * 2), new Vector3(0, 0, pitch));
+            Box(tf, "RoofR", new Vector3(HalfW / 2, Ridge - (Ridge - Eave) / 2, 0), new Vector3(along, 0.08f, HalfL * 2), new Vector3(0, 0, -pitch));
             // the gable ends are just wall to the ridge
             Box(tf, "GableF", new Vector3(0, Ridge - (Ridge - Eave) / 2, -HalfL), new Vector3(HalfW * 2, Ridge - Eave, 0.1f));
             Box(tf, "GableB", new Vector3(0, Ridge - (Ridge - Eave) / 2, HalfL), new Vector3(HalfW * 2, Ridge - Eave, 0.1f));
