@@ -106,11 +106,11 @@ namespace GreenhouseMod
                 m.SetOverrideTag("RenderType", "Transparent");
                 m.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                 m.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
-                // No depth write, so the glass doesn't hide what lies behind it. Queue 3000 draws
-                // it after opaque geometry.
+                // No depth write, so the glass doesn't hide what lies behind it. The transparent
+                // queue draws it after opaque geometry.
                 m.SetInt("_ZWrite", 0);
                 m.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
-                m.renderQueue = 3000;
+                m.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
             }
             catch { }
             _glass = m;

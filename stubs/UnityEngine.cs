@@ -187,4 +187,5 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On }
     public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
 }
