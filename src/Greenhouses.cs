@@ -99,10 +99,9 @@ internal static class Greenhouses
         All.Add(h);
 
         // the shelter is the greenhouse's own volume, with a little margin
-        var go = p.Go;
         // Margin 0.3 gives a shelter of ±2.35 across and ±3.25 along, against ±2.05 and ±2.95 for
         // pots.
-        FybCommon.FortifyApi.AddShelter(h.Key, point => Inside(go, point, 0.3f));
+        FybCommon.FortifyApi.AddShelter(h.Key, point => Inside(p.Go, point, 0.3f));
         Refresh(h);
     }
 
