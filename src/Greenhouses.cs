@@ -21,7 +21,7 @@ internal static class Greenhouses
     private sealed class House
     {
         public Placed P = null!;
-        public Transform Lights = null!;       // the GrowLights node of the model
+        public Transform? Lights;              // the GrowLights node of the model
         public Renderer[] Bars = null!;        // its light bars
         public Material? BarOn;
         public Light[] Lamps = null!;
